@@ -2258,14 +2258,14 @@ namespace PassKeeper.Gui
    if (curPath == null || exePath == null) return;
    exePath = Path.GetDirectoryName(exePath);
 
-   // Files under the executable's folder are stored by file name only, other files by full path.
-   if (_curFullPath.StartsWith(exePath, comparison))
+   // Files in the executable's folder are stored by file name only, other files by full path.
+   if (String.Equals(Path.GetDirectoryName(curPath), exePath, comparison))
    {
-    _settings.DefaultDatabaseFileName = Path.GetFileName(_curFullPath);
+    _settings.DefaultDatabaseFileName = Path.GetFileName(curPath);
    }
    else
    {
-    _settings.DefaultDatabaseFileName = _curFullPath;
+    _settings.DefaultDatabaseFileName = curPath;
    }
 
    ShowInfoMessage(Util.FormatResourceString("Default_Set", _settings.DefaultDatabaseFileName));
