@@ -165,15 +165,13 @@ namespace PassKeeper.Cryptography
         private byte[] EncryptFinal(byte[] inputBuffer, int inputOffset, int inputCount)
         {
             int partial = inputCount % BlockSize;
-            int padLength = BlockSize - partial;
-            if (_padding == PaddingMode.None || _padding == PaddingMode.Zeros)
+            if (_padding == PaddingMode.None && partial != 0)
             {
-                if (partial != 0 && _padding == PaddingMode.None)
-                {
-                    throw new CryptographicException("Length of the data to encrypt is invalid.");
-                }
-                padLength = (partial == 0) ? 0 : padLength;
+                throw new CryptographicException("Length of the data to encrypt is invalid.");
             }
+            // None and Zeros add nothing to whole blocks; the other paddings always add 1 to 16.
+            bool pads = _padding != PaddingMode.None && (_padding != PaddingMode.Zeros || partial != 0);
+            int padLength = pads ? BlockSize - partial : 0;
 
             byte[] data = new byte[inputCount + padLength];
             Buffer.BlockCopy(inputBuffer, inputOffset, data, 0, inputCount);
