@@ -73,6 +73,8 @@ namespace PassKeeper.Cryptography
 
         public new void Dispose()
         {
+            _db.Dispose();
+            base.Dispose();
         }
     }
 }

@@ -95,6 +95,7 @@ namespace PassKeeper.Data {
 
             // Clone the subsidiaries.
             result._accounts = (AccountCollection)_accounts.Clone(ownerDatabase);
+            result._accounts.Parent = result;
 
             return result;
         }
@@ -413,10 +414,17 @@ namespace PassKeeper.Data {
 
                     // The account is taken out under its old name and added back under the new
                     // one, so the collection's name key stays correct. If Add throws, for example
-                    // on a duplicate name, the account is left removed with _name already changed.
+                    // on a duplicate name, the account goes back under its old name.
+                    string oldName = _name;
                     ac.Remove(_name);
                     _name = value; // Update existing state.
-                    ac.Add(this);  // Try to add ourselves.
+                    try {
+                        ac.Add(this);  // Try to add ourselves.
+                    } catch {
+                        _name = oldName;
+                        ac.Add(this);
+                        throw;
+                    }
                 } else {
                     // Update value.
                     _name = value;

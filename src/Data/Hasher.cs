@@ -99,7 +99,7 @@ namespace PassKeeper.Data
 
         protected internal override Element Clone(Database ownerDatabase)
         {
-            Hasher clone = new Hasher(OwnerDatabase, _hasherType);
+            Hasher clone = new Hasher(ownerDatabase, _hasherType);
             return clone;
         }
 

@@ -30,7 +30,7 @@ namespace PassKeeper.Gui
         {
             try
             {
-                return Resources.ResourceManager.GetString(id);
+                return Resources.ResourceManager.GetString(id) ?? id;
             }
             catch
             {

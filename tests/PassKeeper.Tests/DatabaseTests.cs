@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using PassKeeper.Cryptography;
 using PassKeeper.Data;
 using Xunit;
 
@@ -71,11 +72,15 @@ namespace PassKeeper.Tests
                 Account bank = db.Accounts["Bank"];
                 bank.Name = "Savings";
                 bank.Password = "changed";
+                // A clash with a sibling's name keeps the account under its old name.
+                Account forum = db.Accounts["Forum"];
+                Assert.Throws<ArgumentException>(() => forum.Name = "Savings");
+                Assert.Same(forum, db.Accounts["Forum"]);
                 db.Save(_file);
             }
             using (Database db = Load(Password))
             {
-                Assert.False(db.Accounts.Contains("Bank"));
+                Assert.Equal(new[] { "Forum", "Savings" }, db.Accounts.Names);
                 Assert.Equal("changed", db.Accounts["Savings"].Password);
                 Assert.Equal("jordan", db.Accounts["Savings"].Username);
                 Assert.Equal("m41l", db.Accounts["Savings"].Accounts["Mail"].Password);
@@ -167,6 +172,17 @@ namespace PassKeeper.Tests
             {
                 ParseException ex = Assert.ThrowsAny<ParseException>(() => db.Load(_file, false));
                 Assert.IsType(expected, ex);
+            }
+        }
+
+        [Fact]
+        public void ClonedHasherBelongsToTheGivenDatabase()
+        {
+            using (Database source = new Database(Password))
+            using (Database target = new Database(Password))
+            {
+                Element clone = new Hasher(source, HasherType.SHA512).Clone(target);
+                Assert.Same(target, clone.OwnerDatabase);
             }
         }
 

@@ -22,6 +22,13 @@ namespace PassKeeper.Tests
             Assert.Equal(elsewhere, settings.DefaultDatabaseFullPath);
         }
 
+        // A message id missing from the resources is shown as itself.
+        [Fact]
+        public void MissingResourceStringFallsBackToItsId()
+        {
+            Assert.Equal("No_Such_Message", Gui.Util.FormatResourceString("No_Such_Message", 1));
+        }
+
         [Theory]
         [InlineData("1234", false)]
         [InlineData("12345", true)]
